@@ -86,13 +86,15 @@ public abstract class HostTest : IDisposable
         return w;
     }
 
-    /// <summary>The host's part of a shot: the shot event, the case out, the next round in.</summary>
+    /// <summary>The host's part of a shot: the shot event and the chamber empty for a frame, then the next round in.</summary>
     protected static void Fire(ClosedBoltWeapon w)
     {
         GM.CurrentSceneSettings.OnShotFired(w);
         w.Chamber.SetRound(null, false);
+        Steps(1);
         if (w.Magazine != null && w.Magazine.HasARound())
             w.Chamber.SetRound(w.Magazine.RemoveRound(false).GetComponent<FVRFireArmRound>(), false);
+        Steps(1);
     }
 
     /// <summary>A right hand (with its left hand) that grabs the object.</summary>
