@@ -116,9 +116,9 @@ namespace ModularWorkshop
                             }
                             if (chamber || Gun.Slide.m_slideZ_current > Gun.Slide.m_slideZ_lock)
                             {
-                                // The round class is read from curClasses at the count after the
-                                // decrement.
-                                Gun.Chamber.Autochamber(curClasses[curNumber]);
+                                // The round class is read from the slot the taken round was stored
+                                // in, one above the count after the decrement.
+                                Gun.Chamber.Autochamber(curClasses[curNumber + 1]);
                             }
                         }
                     }
