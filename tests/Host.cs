@@ -52,9 +52,9 @@ public abstract class HostTest : IDisposable
     protected static bool Played(AudioEvent audioEvent) { return SM.Played.Exists(s => s.Event == audioEvent); }
 
     /// <summary>The round prefab of that class and type, put into the ammo database.</summary>
-    protected static FVRFireArmRound Round(FireArmRoundClass roundClass, FireArmRoundType type = default(FireArmRoundType))
+    protected static FVRFireArmRound Round(FireArmRoundClass roundClass, FireArmRoundType? roundType = null)
     {
-        if (type == default(FireArmRoundType)) type = Type1;
+        FireArmRoundType type = roundType ?? Type1;
         FVRObject known = AM.GetRoundSelfPrefab(type, roundClass);
         if (known != null) return known.GetGameObject().GetComponent<FVRFireArmRound>();
         var round = Go("Round").AddComponent<FVRFireArmRound>();

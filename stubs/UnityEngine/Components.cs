@@ -145,7 +145,7 @@ namespace UnityEngine
 
     public struct JointLimits
     {
-        public float min, max;
+        public float max;
     }
 
     public class HingeJoint : Component
