@@ -14,8 +14,8 @@ public static class Program
     {
         var type = (FireArmRoundType)1;
         FireArmRoundClass baseClass = (FireArmRoundClass)1, altClass = (FireArmRoundClass)2;
-        AM.RoundPrefabs[(type, baseClass)] = RoundPrefab(type, baseClass);
-        AM.RoundPrefabs[(type, altClass)] = RoundPrefab(type, altClass);
+        foreach (FireArmRoundClass roundClass in new[] { baseClass, altClass })
+            AM.RoundPrefabs[(type, roundClass)] = RoundPrefab(type, roundClass);
 
         // The prefab, built inactive as the game loads it.
         var rifle = new GameObject("Rifle");
@@ -26,7 +26,6 @@ public static class Program
         weapon.Bolt = Part("Bolt", rifle).AddComponent<ClosedBolt>();
         animator = rifle.AddComponent<Animator>();
         Transform baseMuzzle = Part("BaseMuzzle", rifle).transform, altMuzzle = Part("AltMuzzle", rifle).transform;
-        altMuzzle.localPosition = new Vector3(0f, 0.05f, 0.6f);
         var baseRecoil = new FVRFireArmRecoilProfile { name = "BaseRecoil" };
         weapon.RecoilProfile = baseRecoil;
         weapon.MuzzlePos = weapon.CurrentMuzzle = baseMuzzle;
@@ -53,7 +52,6 @@ public static class Program
 
         var hand = new GameObject("RightHand").AddComponent<FVRViveHand>();
         hand.IsThisTheRightHand = true;
-        hand.OtherHand = new GameObject("LeftHand").AddComponent<FVRViveHand>();
         hand.ForceSetInteractable(weapon);
         Frames(5);
         Print("right hand grabbed it");
@@ -85,10 +83,7 @@ public static class Program
         Print("released");
     }
 
-    private static void Frames(int count)
-    {
-        for (int i = 0; i < count; i++) EngineLoop.Step(1f / 90f);
-    }
+    private static void Frames(int count) { for (int i = 0; i < count; i++) EngineLoop.Step(1f / 90f); }
 
     private static void Print(string step)
     {
