@@ -361,6 +361,7 @@ public class PartTests : HostTest
         hopper.bullet2 = Go("Bullet2", root);
         hopper.AnimG = root.AddComponent<Animator>();
         hopper.AnimS = hopper.AnimG;
+        hopper.HopperCapacity = 4;
         hopper.curClasses = new FireArmRoundClass[hopper.HopperCapacity + 1].ToList();
         ((IPartFireArmRequirement)hopper).FireArm = gun;
         root.SetActive(true);
@@ -383,5 +384,20 @@ public class PartTests : HostTest
         Assert.Equal(0, hopper.curNumber);
         Assert.Equal(ClassA, gun.Chamber.m_round.RoundClass);
         Assert.False(hopper.bullet1.activeSelf);
+
+        // A full hopper releases the slide; the slide runs forward with the chamber empty and the
+        // top round's class is fed.
+        var classes = new[] { ClassA, ClassB, (FireArmRoundClass)3, (FireArmRoundClass)4 };
+        foreach (FireArmRoundClass c in classes) { Round(c); gun.Magazine.AddRound(c, false, false); }
+        gun.Chamber.SetRound(null, false);
+        gun.Slide.m_slideZ_current = gun.Slide.m_slideZ_lock;
+        gun.IsSlideLockUp = true;
+        Steps(30);
+        Assert.Equal(4, hopper.curNumber);
+        Assert.False(gun.IsSlideLockUp);
+        gun.Slide.m_slideZ_current = 0f;
+        gun.Slide.CurPos = HandgunSlide.SlidePos.Forward;
+        Steps(1);
+        Assert.Equal(classes[3], gun.Chamber.m_round.RoundClass);
     }
 }

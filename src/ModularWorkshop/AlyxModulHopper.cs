@@ -116,9 +116,10 @@ namespace ModularWorkshop
                             }
                             if (chamber || Gun.Slide.m_slideZ_current > Gun.Slide.m_slideZ_lock)
                             {
-                                // The round class is read from the slot the taken round was stored
-                                // in, one above the count after the decrement.
-                                Gun.Chamber.Autochamber(curClasses[curNumber + 1]);
+                                // After a take, the class is read from the slot the taken round was
+                                // stored in, one above the count after the decrement; with no take
+                                // (slide forward of the lock), from the top slot at the count.
+                                Gun.Chamber.Autochamber(curClasses[chamber ? curNumber + 1 : curNumber]);
                             }
                         }
                     }
