@@ -118,6 +118,16 @@ public abstract class HostTest : IDisposable
         hand.Input.TouchpadPressed = hand.Input.TouchpadDown = pressed;
     }
 
+    /// <summary>A press held for that many frames, as the game reports it (Down on the first only), then let go.</summary>
+    protected static void Touchpad(FVRViveHand hand, Vector2 direction, int frames, float deltaTime = 0.02f)
+    {
+        Touchpad(hand, direction);
+        Steps(1, deltaTime);
+        hand.Input.TouchpadDown = false;
+        Steps(frames - 1, deltaTime);
+        Touchpad(hand, direction, false);
+    }
+
     /// <summary>The other hand's palm moves through the point at speed along its forward.</summary>
     protected static void Slap(FVRViveHand hand, Transform at, float speed = 2f)
     {

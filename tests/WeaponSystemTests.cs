@@ -199,9 +199,7 @@ public class WeaponSystemTests : HostTest
         FVRViveHand hand = Grab(w);
         Steps(1);
         FVRFireArmMagazine mag = w.Magazine;
-        Touchpad(hand, Vector2.down);
-        Steps(1);
-        Touchpad(hand, Vector2.down, false);
+        Touchpad(hand, Vector2.down, 2);
         Assert.Equal(1f, destiny.Maglid.transform.localPosition.z);
         Assert.True(Played(destiny.MaglidAudio1));
 
@@ -209,6 +207,11 @@ public class WeaponSystemTests : HostTest
         Steps(1);
         Assert.Null(w.Magazine);
         Assert.Same(mag, w.LastEjectedMag);
+        Near(-0.074f, destiny.Point_MagEjection.localPosition.x);
+
+        Slap(hand, destiny.slapdir, -2f);
+        Steps(1);
+        Near(0.074f, destiny.Point_MagEjection.localPosition.x);
     }
 
     private static DoomWeaponSystem Doom(out ClosedBoltWeapon w)
@@ -246,9 +249,7 @@ public class WeaponSystemTests : HostTest
         DoomWeaponSystem doom = Doom(out ClosedBoltWeapon w);
         FVRViveHand hand = Grab(w);
         Steps(1);
-        Touchpad(hand, Vector2.down);
-        Steps(1);
-        Touchpad(hand, Vector2.down, false);
+        Touchpad(hand, Vector2.down, 12);
         Steps(30);
 
         Assert.Equal(Flaregun.HingeState.Open, doom.m_hingeState);
@@ -292,9 +293,7 @@ public class WeaponSystemTests : HostTest
         DoomWeaponSystem doom = Doom(out ClosedBoltWeapon w);
         FVRViveHand hand = Grab(w);
         Steps(1);
-        Touchpad(hand, Vector2.left);
-        Steps(1);
-        Touchpad(hand, Vector2.left, false);
+        Touchpad(hand, Vector2.left, 2);
 
         Assert.Equal(1, doom.Switch.CurModeIndex);
         Assert.Equal("Base2Alt", doom.Animator.LastState);
@@ -365,15 +364,13 @@ public class WeaponSystemTests : HostTest
         FVRViveHand hand = PumpForwardAndBack(pump);
         Assert.Equal(new[] { "Base2AltPre", "BaseInsp" }, pump.Animator.Played);
 
-        Touchpad(hand, Vector2.up);
-        Steps(1, 0.01f);
+        Touchpad(hand, Vector2.up, 2, 0.01f);
         Assert.Equal(1, pump.Switch.CurModeIndex);
         Assert.Equal("Base2AltPost", pump.Animator.LastState);
         Assert.Same(pump.AltAudioSet, w.AudioClipSet);
         Assert.Same(pump.AltRecoil, w.RecoilProfile);
         Assert.False(w.Bolt.HasReciprocatingBarrel);
         Assert.True(w.m_isHammerCocked);
-        Steps(1, 0.01f);
         Assert.Equal(pump.AltRoundType, w.Chamber.m_round.RoundType);
     }
 
@@ -524,6 +521,8 @@ public class WeaponSystemTests : HostTest
         AK117LavaAnimController ak = AK117(out ClosedBoltWeapon w, 1);
         Grab(w);
         Steps(1);
+        Assert.Empty(ak.Animator.Played);
+        Assert.Equal(ClosedBolt.BoltPos.Forward, w.Bolt.CurPos);
         Fire(w);
         Assert.Contains("Fire", ak.Animator.Played);
 

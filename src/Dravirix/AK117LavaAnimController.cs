@@ -44,7 +44,7 @@
 			/// </summary>
 			private bool _hasPlayedReloadP2 = true;
 			private bool _hasPlayedReloadEmptyP1 = false;
-			private bool _hasPlayedReloadEmptyP2 = false;
+			private bool _hasPlayedReloadEmptyP2 = true;
 			public void Awake()
 			{
 				// AlwaysAnimate keeps the animator updating even while the renderer is off-screen.

@@ -48,7 +48,7 @@ namespace Dravirix
             if (Weapon.m_hand != null)
             {
                 velLinearWorld = Weapon.m_hand.OtherHand.Input.VelLinearWorld;
-                if ((!Weapon.m_hand.IsInStreamlinedMode && Vector2.Angle(Weapon.m_hand.Input.TouchpadAxes, dir2) <= 45f && Weapon.m_hand.Input.TouchpadAxes.magnitude > 0.4f && Weapon.m_hand.Input.TouchpadPressed) || (Weapon.m_hand.IsInStreamlinedMode && Weapon.m_hand.Input.AXButtonDown))
+                if ((!Weapon.m_hand.IsInStreamlinedMode && Vector2.Angle(Weapon.m_hand.Input.TouchpadAxes, dir2) <= 45f && Weapon.m_hand.Input.TouchpadAxes.magnitude > 0.4f && Weapon.m_hand.Input.TouchpadDown) || (Weapon.m_hand.IsInStreamlinedMode && Weapon.m_hand.Input.AXButtonDown))
                 {
                     if (!_hasOpenedLid)
                     {
@@ -69,7 +69,7 @@ namespace Dravirix
                 if (_hasOpenedLid && Vector3.Distance(Weapon.m_hand.OtherHand.PalmTransform.position, slapdir.position) < 0.1f && velLinearWorld.magnitude > 1.5f)
                 {
                     if (Vector3.Angle(velLinearWorld, slapdir.forward) < 50f) Point_MagEjection.localPosition = new Vector3(-0.074f, 0.0486f, -0.2172f);
-                    else if (Vector3.Angle(velLinearWorld, slapdir.forward) < -50f) Point_MagEjection.localPosition = new Vector3(0.074f, 0.0486f, -0.2172f);
+                    else if (Vector3.Angle(velLinearWorld, -slapdir.forward) < 50f) Point_MagEjection.localPosition = new Vector3(0.074f, 0.0486f, -0.2172f);
                     if (Weapon.Magazine != null && !_hasEjectedMag)
                     {
                         Weapon.EjectMag(false);

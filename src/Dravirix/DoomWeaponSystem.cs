@@ -173,7 +173,7 @@ namespace Dravirix
 
                 if (!hand.IsInStreamlinedMode &&
                     (Vector2.Angle(hand.Input.TouchpadAxes, Vector2.down) <= 45f &&
-                    hand.Input.TouchpadAxes.magnitude > 0.4f && hand.Input.TouchpadPressed) ||
+                    hand.Input.TouchpadAxes.magnitude > 0.4f && hand.Input.TouchpadDown) ||
                     (hand.IsInStreamlinedMode &&
                     hand.Input.AXButtonDown))
                     ToggleLatchState();
@@ -335,7 +335,7 @@ namespace Dravirix
 
                 if (!hand.IsInStreamlinedMode && 
                     (Vector2.Angle(hand.Input.TouchpadAxes, Vector2.left) <= 45f && 
-                    hand.Input.TouchpadAxes.magnitude > 0.4f && hand.Input.TouchpadPressed) || 
+                    hand.Input.TouchpadAxes.magnitude > 0.4f && hand.Input.TouchpadDown) || 
                     (hand.IsInStreamlinedMode && 
                     hand.Input.BYButtonDown))
                 {

@@ -122,7 +122,7 @@ namespace Dravirix
             m_isTransformButtonPressed = false;
             //单双发模式切换
             if (!hand.IsInStreamlinedMode &&
-                     hand.Input.TouchpadPressed &&
+                     hand.Input.TouchpadDown &&
                      Vector3.Angle(hand.Input.TouchpadAxes, Vector2.up) < 45f
                      ||
                      (hand.IsInStreamlinedMode && m_hand.Input.BYButtonDown)
