@@ -57,8 +57,10 @@ public static class Program
         Print("right hand grabbed it");
 
         hand.Input.TouchpadAxes = Vector2.left;
-        hand.Input.TouchpadPressed = true;
-        Frames(3);
+        hand.Input.TouchpadPressed = hand.Input.TouchpadDown = true;
+        Frames(1);
+        hand.Input.TouchpadDown = false;
+        Frames(2);
         hand.Input.TouchpadPressed = false;
         Print("mode switch pressed");
 
