@@ -177,9 +177,7 @@ public class WeaponSystemTests : HostTest
         FVRViveHand hand = Grab(w);
         w.m_fireSelectorMode = 1;
         Steps(2);
-        Touchpad(hand, Vector2.left);
-        Steps(1);
-        Touchpad(hand, Vector2.left, false);
+        Touchpad(hand, Vector2.left, 1);
 
         Assert.Equal("animation2", destiny.Animator.LastState);
         Assert.True(Played(destiny.ModeChangeAudio2));
@@ -347,9 +345,7 @@ public class WeaponSystemTests : HostTest
     private static FVRViveHand PumpForwardAndBack(JusticePumpFore pump)
     {
         FVRViveHand hand = Grab(pump, false);
-        Touchpad(hand, Vector2.up);
-        Steps(1, 0.01f);
-        Touchpad(hand, Vector2.up, false);
+        Touchpad(hand, Vector2.up, 1, 0.01f);
         hand.Input.Pos = pump.Point_Forward.position;
         Steps(5, 0.01f);
         hand.Input.Pos = pump.Point_Rearward.position;
@@ -444,9 +440,7 @@ public class WeaponSystemTests : HostTest
         Assert.True(main.GunLeft.activeSelf && main.GunRight.activeSelf);
         Assert.True(main.Weapon.HasActiveShoulderStock);
 
-        Touchpad(right, Vector2.left);
-        Steps(1);
-        Touchpad(right, Vector2.left, false);
+        Touchpad(right, Vector2.left, 1);
         Assert.Equal("Alt2BaseP1", main.Animator.LastState);
         left.ForceSetInteractable(main.Alt2BaseGrip);
         Steps(1);
