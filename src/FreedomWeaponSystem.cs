@@ -189,10 +189,12 @@ public class FreedomWeaponSystem : MonoBehaviour
 
 
                 // A magazine holding a round ends any pending empty sequence, including one begun
-                // in automatic mode, by playing EmptyChamber and resetting both latches.
+                // in automatic mode, by playing EmptyChamber, showing the sight the automatic
+                // empty animation hid and resetting both latches.
                 if (Weapon.Magazine != null && Weapon.Magazine.HasARound() && _hasPlayedReloadEmptyP1 == true)
                 {
                     Animator.Play(AnimEmptyChamberName);
+                    SightSG.SetActive(true);
                     _hasPlayedReloadEmptyP1 = false;
                     _hasPlayedReloadEmptyP2 = true;
                 }

@@ -240,6 +240,7 @@ public class InteractionTests : HostTest
         slap.gun = w;
         slap.slapdir = Go("SlapDir", root).transform;
         slap.assistGeo = Go("Assist", root);
+        slap.forwardvalue = 0.05f;
         root.SetActive(true);
         FVRViveHand hand = Grab(w);
         FVRFireArmMagazine mag = w.Magazine;
@@ -250,5 +251,10 @@ public class InteractionTests : HostTest
         Steps(1);
         Assert.Null(w.Magazine);
         Assert.Same(mag, w.LastEjectedMag);
+        hand.OtherHand.Input.VelLinearWorld = Vector3.zero;
+        Steps(15);
+        w.LoadMag(mag);
+        Steps(2);
+        Assert.Same(mag, w.Magazine);
     }
 }

@@ -335,7 +335,7 @@ public class PartTests : HostTest
     [Fact]
     public void FuelNeedleConvertsToImperialAndStopsAtFull()
     {
-        Near(27.96f, Needle(50f, true).needle.transform.localEulerAngles.z, 0.01f);
+        Near(90f, Needle(100f, true).needle.transform.localEulerAngles.z);
         Near(90f, Needle(150f, false).needle.transform.localEulerAngles.z);
     }
 
@@ -397,6 +397,8 @@ public class PartTests : HostTest
         Assert.False(gun.IsSlideLockUp);
         gun.Slide.m_slideZ_current = 0f;
         gun.Slide.CurPos = HandgunSlide.SlidePos.Forward;
+        Steps(1);
+        Assert.Equal(3, hopper.curNumber);
         Steps(1);
         Assert.Equal(classes[3], gun.Chamber.m_round.RoundClass);
     }

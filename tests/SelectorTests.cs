@@ -61,6 +61,7 @@ public class SelectorTests : HostTest
         arx.Weapon = w;
         arx.SpinningBarrels = Go("Barrels", root);
         arx.SpinnySounds = root.AddComponent<AudioSource>();
+        arx.SpinnySounds.clip = AudioClip.Create("Spin", 22050, 1, 44100, false);
         arx.DirectionOfSpin = cullOnZLoc.dirType.Z;
         arx.SpinRate = 90f;
         arx.DecelerationRate = 30f;
@@ -78,7 +79,7 @@ public class SelectorTests : HostTest
         hand.Input.TriggerFloat = 1f;
         Steps(11);
         Near(18f, arx.SpinningBarrels.transform.localEulerAngles.z, 0.1f);
-        Assert.NotEmpty(arx.SpinnySounds.Played);
+        Assert.Single(arx.SpinnySounds.Played);
 
         hand.Input.TriggerFloat = 0f;
         Steps(200);

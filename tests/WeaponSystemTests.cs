@@ -144,6 +144,17 @@ public class WeaponSystemTests : HostTest
         w.Chamber.SetRound(null, false);
         Steps(3);
         Assert.Single(free.Animator.Played, "AltFire");
+
+        // Run dry in automatic, go back to pump and refill: the sight comes back.
+        Touchpad(hand, Vector2.left, false);
+        w.Magazine.LoadedRounds.Clear();
+        Steps(1);
+        Assert.False(free.SightSG.activeSelf);
+        Touchpad(hand, Vector2.left, 2);
+        w.Magazine.AddRound(ClassA, false, false);
+        Steps(1);
+        Assert.Equal("EmptyChamber", free.Animator.LastState);
+        Assert.True(free.SightSG.activeSelf);
     }
 
     private static DestinyWeaponSystem Destiny(out ClosedBoltWeapon w)

@@ -51,9 +51,9 @@ namespace Dravirix
 						TriggerPulled = true;
 					}
 					// Each step the trigger is held with a loaded chamber, the speed returns to
-					// full SpinRate.
+					// full SpinRate; the spin sound restarts only once it has ended.
 					currentSpinSpeed = SpinRate;
-					SpinnySounds.Play();
+					if (!SpinnySounds.isPlaying) SpinnySounds.Play();
 				}
 				else if (TriggerPulled)
 				{

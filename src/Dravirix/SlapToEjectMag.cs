@@ -1,8 +1,8 @@
 /*
  * Ejects the magazine of a held closed-bolt weapon when the other hand slaps near a marker fast
  * enough in the marker's direction. FixedUpdate sets a latch on a qualifying slap and ejects while
- * the latch holds. It also eases assistGeo's local z toward zero, and that z value clears the
- * latch.
+ * the latch holds. While latched it eases assistGeo's local z toward forwardvalue, otherwise
+ * toward zero, and reaching nine tenths of forwardvalue clears the latch.
  */
 using FistVR;
 using UnityEngine.SceneManagement;
@@ -41,6 +41,7 @@ namespace Dravirix
             if (Slamed)
             {
                 if (gun.Magazine != null) gun.EjectMag(false);
+                assistGeo.transform.localPosition = new Vector3(0,0,Mathf.SmoothDamp(assistGeo.transform.localPosition.z, forwardvalue, ref forref, 0.1f));
             }
             else if (!Slamed)
             {

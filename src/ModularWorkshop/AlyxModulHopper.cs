@@ -103,23 +103,22 @@ namespace ModularWorkshop
                         if (curNumber > 0)
                         {
                             Gun.DropSlideRelease();
-                            // A round is taken from the count only when the chamber is empty and
-                            // the slide position is below the lock value. The chamber flag then
-                            // keeps autochambering until the slide returns forward or the chamber
-                            // fills.
-                            if (!Gun.Chamber.IsFull && Gun.Slide.m_slideZ_current < Gun.Slide.m_slideZ_lock)
+                            // A round is taken from the count whenever the chamber is empty and
+                            // the slide is behind or forward of the lock value. The chamber flag
+                            // then keeps autochambering until the slide returns forward or the
+                            // chamber fills.
+                            if (!Gun.Chamber.IsFull && Gun.Slide.m_slideZ_current != Gun.Slide.m_slideZ_lock)
                             {
                                 curNumber--;
                                 chamber = true;
                                 SM.PlayCoreSound(FVRPooledAudioType.UIChirp, clip, transform.position);
                                 AnimG.SetTrigger("Load");
                             }
-                            if (chamber || Gun.Slide.m_slideZ_current > Gun.Slide.m_slideZ_lock)
+                            if (chamber)
                             {
-                                // After a take, the class is read from the slot the taken round was
-                                // stored in, one above the count after the decrement; with no take
-                                // (slide forward of the lock), from the top slot at the count.
-                                Gun.Chamber.Autochamber(curClasses[chamber ? curNumber + 1 : curNumber]);
+                                // The class is read from the slot the taken round was stored in,
+                                // one above the count after the decrement.
+                                Gun.Chamber.Autochamber(curClasses[curNumber + 1]);
                             }
                         }
                     }

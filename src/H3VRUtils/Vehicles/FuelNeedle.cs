@@ -21,11 +21,12 @@ namespace H3VRUtils.Vehicles
         public void Update()
         {
             float currentValue = tank.currentFuel;
-            if (isImperial) currentValue *= 0.6213712f;
+            float maxValue = tank.maxFuel;
+            if (isImperial) { currentValue *= 0.6213712f; maxValue *= 0.6213712f; }
 
             // InverseLerp clamps the result to 0–1. For example, currentFuel 50 with maxFuel 100
-            // and isImperial set gives 31.07, so t is about 0.31.
-            float interpValue = Mathf.InverseLerp(0, tank.maxFuel, currentValue);
+            // gives t 0.5 in either unit, and a full tank gives 1.
+            float interpValue = Mathf.InverseLerp(0, maxValue, currentValue);
 
             needle.transform.localEulerAngles = Vector3.Lerp(needleNoFuel, needleMaxFuel, interpValue);
         }
