@@ -121,9 +121,9 @@
 							else if (_hasPlayedReloadP1 && !_hasPlayedReloadP2 && !AudioSource.isPlaying)
 							{
 								// A second request after the first stage's sound has ended closes
-								// the reload without a refill, and the magazine stays hidden.
+								// the reload without a refill and shows the magazine again.
 								Weapon.UsesClips = false;
-								Magazine.SetActive(false);
+								Magazine.SetActive(true);
 								Animator.Play(Reload_Close_Node);
 								AudioSource.PlayOneShot(Reload_Close_Clip, 0.15f);
 								_hasPlayedReloadP1 = false;

@@ -175,10 +175,15 @@ namespace Dravirix
             _maxRotDrift = 0f;
         }
 
+        private void OnEnable()
+        {
+            // Re-enabling locks again at the rest pose that Start recorded.
+            _haveRest = FrontPart != null;
+        }
+
         private void OnDisable()
         {
-            // Only Start sets this true, so once the component is disabled, LateUpdate no longer
-            // snaps the front half back.
+            // Cleared while disabled; OnEnable sets it again.
             _haveRest = false;
         }
     }

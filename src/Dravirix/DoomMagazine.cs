@@ -65,9 +65,10 @@ namespace Dravirix
 				Fuse.transform.position = FuseAttachPos.position;
 				Fuse.transform.eulerAngles = FuseAttachPos.eulerAngles;
 				
-				if (Heat.FireArm == null && Magazine.FireArm != null)
+				if (Heat.FireArm != Magazine.FireArm && Magazine.FireArm != null)
 				{
 					Heat.FireArm = Magazine.FireArm;
+					_secondarySwitch = null;
 				}
 				
 				if (Heat.FireArm != null && Magazine.FireArm != null)

@@ -56,7 +56,7 @@ namespace Dravirix
         private int LastMode = 0, ShotsSoFar = 0;
         public void ShotFired(FVRFireArm fireArm)
         {
-            if(fireArm is ClosedBoltWeapon)
+            if(fireArm == Weapon)
             {
                 if(fireArm.m_hand != null)
                 {

@@ -188,6 +188,7 @@ namespace Dravirix
             GunLeft.SetActive(true);
             GunRight.SetActive(true);
             MagazineHolder.transform.parent = MainGunMagazineLocation.transform;
+            MagazineHolder.transform.localPosition = Vector3.zero;
             Animator.Play(AnimBase2AltP2Name);
             SM.PlayCoreSound(FVRPooledAudioType.NextGenReloads, Base2AltP2Audio, Weapon.transform.position);
             Weapon.AudioClipSet = AltAudioSet;

@@ -43,7 +43,7 @@ namespace Dravirix
 
             CurMaterialIndex++;
 
-            int minLength = MaterialSets.Min(ms => ms.Materials != null ? ms.Materials.Length : 0);
+            int minLength = MaterialSets.Where(ms => ms.Materials != null && ms.Materials.Length > 0).Select(ms => ms.Materials.Length).DefaultIfEmpty(0).Min();
             if (minLength > 0)
             {
                 CurMaterialIndex %= minLength;

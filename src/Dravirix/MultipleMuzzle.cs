@@ -20,6 +20,11 @@ namespace Dravirix
             Hook();
         }
 
+        public void OnDestroy()
+        {
+            GM.CurrentSceneSettings.ShotFiredEvent -= OnShotFired;
+        }
+
         public void OnShotFired(FVRFireArm firearm)
         {
             if (firearm == FireArm && firearm.FChambers != null && firearm.FChambers.Count > 0)

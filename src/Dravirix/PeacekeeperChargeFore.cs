@@ -212,6 +212,8 @@ namespace Dravirix
                 _chokeRound.ProjectileSpread = _baseSpread[_chokeRound];
             _chokeRound = null;
             _baseSpread.Clear();
+            ApplyMuzzlePattern(0f);
+            ApplyVFX(0f);
 
             if (_chargeLight != null) _chargeLight.intensity = 0f;
         }

@@ -17,6 +17,7 @@ namespace Dravirix
 	{
 		private FVRFireArm CurrentShotgun;
 		private bool _loadingRounds = false;
+		private IEnumerator _loadRoutine;
 		public FVRFireArmClip Clip;
 		
 		private void OnTriggerEnter(Collider collider)
@@ -34,7 +35,7 @@ namespace Dravirix
 						CurrentShotgun = fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<TubeFedShotgun>();
 						if (CurrentShotgun.RoundType == this.Clip.RoundType)
 						{
-							base.StartCoroutine(this.LoadRoundsOneByOne());
+							base.StartCoroutine(this._loadRoutine = this.LoadRoundsOneByOne());
 						}
 					}
 					else if (!this._loadingRounds && fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>() != null)
@@ -42,7 +43,7 @@ namespace Dravirix
 						CurrentShotgun = fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>();
 						if (CurrentShotgun.RoundType == this.Clip.RoundType)
 						{
-							base.StartCoroutine(this.LoadRoundsOneByOne());
+							base.StartCoroutine(this._loadRoutine = this.LoadRoundsOneByOne());
 						}
 					}
 				}
@@ -51,7 +52,8 @@ namespace Dravirix
 		
 		private void OnTriggerExit(Collider collider)
 		{
-			base.StopCoroutine(this.LoadRoundsOneByOne());
+			if (this._loadRoutine != null) base.StopCoroutine(this._loadRoutine);
+			this._loadingRounds = false;
 		}
 		
 		private IEnumerator LoadRoundsOneByOne()

@@ -178,7 +178,7 @@ namespace ModularWorkshop
         }
         /// <summary>
         /// Hides every object and then shows the first amt of them. For example, amt 3 with 5
-        /// objects shows indices 0 to 2. ObjectWhenEmpty is only ever hidden here.
+        /// objects shows indices 0 to 2. ObjectWhenEmpty shows only when amt is 0.
         /// </summary>
         public void SetEnabledObjects(int amt)
         {
@@ -186,7 +186,7 @@ namespace ModularWorkshop
             for (int i = 0; i < Objects.Count; i++)
             {
                 Objects[i].SetActive(false);
-                ObjectWhenEmpty.SetActive(false);
+                ObjectWhenEmpty.SetActive(amt == 0);
             }
             for (int i = 0; i < Objects.Count; i++)
             {
