@@ -53,8 +53,7 @@ public class FateWeaponSystem : MonoBehaviour
                         {
                             if (AM.DoesClassExistForType(BaseRoundClass, Weapon.Chamber.m_round.RoundType))
                             {
-                                GameObject gameObject = AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, BaseRoundClass).GetGameObject();
-                                Weapon.Chamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+                                Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, BaseRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                             }
                         }
                     }
@@ -86,8 +85,7 @@ public class FateWeaponSystem : MonoBehaviour
                         {
                             if (AM.DoesClassExistForType(AltRoundClass, Weapon.Chamber.m_round.RoundType))
                             {
-                                GameObject gameObject = AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, AltRoundClass).GetGameObject();
-                                Weapon.Chamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+                                Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, AltRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                             }
                         }
                     }

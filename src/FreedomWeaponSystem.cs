@@ -147,8 +147,7 @@ public class FreedomWeaponSystem : MonoBehaviour
                 {
                     if (AM.DoesClassExistForType(BaseRoundClass, Weapon.Chamber.m_round.RoundType))
                     {
-                        GameObject gameObject = ((FVRObject)AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, BaseRoundClass)).GetGameObject();
-                        Weapon.Chamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+                        Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, BaseRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                     }
                 }
 
@@ -207,8 +206,7 @@ public class FreedomWeaponSystem : MonoBehaviour
                 {
                     if (AM.DoesClassExistForType(AltRoundClass, Weapon.Chamber.m_round.RoundType))
                     {
-                        GameObject gameObject = ((FVRObject)AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, AltRoundClass)).GetGameObject();
-                        Weapon.Chamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+                        Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, AltRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                     }
                 }
 

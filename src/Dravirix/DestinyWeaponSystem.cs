@@ -94,16 +94,14 @@ namespace Dravirix
 					{
 					if (AM.DoesClassExistForType(RoundClass1, Weapon.Chamber.m_round.RoundType))
 					{
-						GameObject gameObject = ((AnvilAsset)AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, RoundClass1)).GetGameObject();
-						Weapon.Chamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+						Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, RoundClass1).GetGameObject().GetComponent<FVRFireArmRound>(), false);
 					}
 				}
 				if (Weapon.m_fireSelectorMode == 1 && Weapon.Chamber != null && Weapon.Chamber.m_round != null && Weapon.Chamber.m_round.RoundClass != RoundClass2)
 					{
 					if (AM.DoesClassExistForType(RoundClass2, Weapon.Chamber.m_round.RoundType))
 					{
-						GameObject gameObject2 = ((AnvilAsset)AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, RoundClass2)).GetGameObject();
-						Weapon.Chamber.SetRound(gameObject2.GetComponent<FVRFireArmRound>(), false);
+						Weapon.Chamber.SetRound(AM.GetRoundSelfPrefab(Weapon.Chamber.m_round.RoundType, RoundClass2).GetGameObject().GetComponent<FVRFireArmRound>(), false);
 					}
 				}
 				if (Weapon.m_hand != null && (Weapon.m_fireSelectorMode == FireSelectorPosition && !Weapon.Chamber.IsFull))

@@ -245,8 +245,7 @@ namespace Dravirix
                             {
                                 if (AM.DoesClassExistForType(BaseRoundClass, FireArmChamber.m_round.RoundType))
                                 {
-                                    GameObject gameObject = AM.GetRoundSelfPrefab(FireArmChamber.m_round.RoundType, BaseRoundClass).GetGameObject();
-                                    FireArmChamber.SetRound(gameObject.GetComponent<FVRFireArmRound>(), false);
+                                    FireArmChamber.SetRound(AM.GetRoundSelfPrefab(FireArmChamber.m_round.RoundType, BaseRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                                 }
                             }
                         }
@@ -279,8 +278,7 @@ namespace Dravirix
                             {
                                 if (AM.DoesClassExistForType(AltRoundClass, FireArmChamber.m_round.RoundType))
                                 {
-                                    GameObject gameObject2 = AM.GetRoundSelfPrefab(FireArmChamber.m_round.RoundType, AltRoundClass).GetGameObject();
-                                    FireArmChamber.SetRound(gameObject2.GetComponent<FVRFireArmRound>(), false);
+                                    FireArmChamber.SetRound(AM.GetRoundSelfPrefab(FireArmChamber.m_round.RoundType, AltRoundClass).GetGameObject().GetComponent<FVRFireArmRound>(), false);
                                 }
                             }
                         }

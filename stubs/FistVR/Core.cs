@@ -1,5 +1,5 @@
 // Stand-in for the game's core services (FistVR): sound manager, ammo database, scene settings with
-// the shot event, audio events and the asset types. Plain: the sound manager plays nothing but
+// the shot event, audio events and the asset type. Plain: the sound manager plays nothing but
 // records each sound, and the ammo database holds the round prefabs its caller puts in.
 using System;
 using System.Collections.Generic;
@@ -32,15 +32,13 @@ namespace FistVR
         public Vector2 PitchRange = new Vector2(1f, 1f);
     }
 
-    public class AnvilAsset
+    public class FVRObject
     {
         /// <summary>The prefab the asset loads.</summary>
         public GameObject Prefab;
 
         public GameObject GetGameObject() { return Prefab; }
     }
-
-    public class FVRObject : AnvilAsset { }
 
     /// <summary>One sound asked of the sound manager; Type is null for a generic sound.</summary>
     public struct PlayedSound
