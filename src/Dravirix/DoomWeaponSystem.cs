@@ -129,17 +129,17 @@ namespace Dravirix
         //Program
         public void SetAnimatedComponent(Transform t, float val, FVRPhysicalObject.InterpStyle interp, FVRPhysicalObject.Axis axis)
         {
-            int num = (axis != FVRPhysicalObject.Axis.X) ? ((axis != FVRPhysicalObject.Axis.Y) ? 2 : 1) : 0;
+            int axisIndex = (axis != FVRPhysicalObject.Axis.X) ? ((axis != FVRPhysicalObject.Axis.Y) ? 2 : 1) : 0;
             if (interp == FVRPhysicalObject.InterpStyle.Position)
             {
                 Vector3 localPosition = t.localPosition;
-                localPosition[num] = val;
+                localPosition[axisIndex] = val;
                 t.localPosition = localPosition;
             }
             else if (interp == FVRPhysicalObject.InterpStyle.Rotation)
             {
                 Vector3 localEulerAngles = t.localEulerAngles;
-                localEulerAngles[num] = val;
+                localEulerAngles[axisIndex] = val;
                 t.localEulerAngles = localEulerAngles;
             }
         }
@@ -182,9 +182,9 @@ namespace Dravirix
                 if (Weapon.IsHeld)
                 {
                     FVRViveHand OtherHand = hand.OtherHand;
-                    float num = Vector3.Distance(SlapPoint.position, OtherHand.Input.Pos);
-                    float num2 = Vector3.Dot(SlapPoint.forward, OtherHand.Input.VelLinearWorld.normalized);
-                    if (num < SlapDistance && num2 > 0.3f)
+                    float slapPointDistance = Vector3.Distance(SlapPoint.position, OtherHand.Input.Pos);
+                    float slapAlignment = Vector3.Dot(SlapPoint.forward, OtherHand.Input.VelLinearWorld.normalized);
+                    if (slapPointDistance < SlapDistance && slapAlignment > 0.3f)
                     {
                         float magnitude = OtherHand.Input.VelLinearWorld.magnitude;
                         if (magnitude > 1f)

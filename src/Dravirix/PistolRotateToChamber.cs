@@ -31,11 +31,11 @@ namespace Dravirix
 
                 Vector3 handForward = Vector3.ProjectOnPlane(m_hand.Input.Up, -transform.right);
                 Vector3 lastForward = Vector3.ProjectOnPlane(lastHandForward, -transform.right);
-                float t2 = Mathf.Atan2(Vector3.Dot(-transform.right, Vector3.Cross(handForward, lastForward)), Vector3.Dot(handForward, lastForward)) * Mathf.Rad2Deg;
+                float turnAngle = Mathf.Atan2(Vector3.Dot(-transform.right, Vector3.Cross(handForward, lastForward)), Vector3.Dot(handForward, lastForward)) * Mathf.Rad2Deg;
 
-                if (t2 > 0f)
+                if (turnAngle > 0f)
                 {
-                    m_curRot -= t2;
+                    m_curRot -= turnAngle;
                 }
                 
                 if (last > -45f && m_curRot <= -45f)

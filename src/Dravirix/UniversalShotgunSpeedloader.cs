@@ -24,23 +24,23 @@ namespace Dravirix
 		{
 			if (Clip != null && Clip.m_hand != null && Clip.QuickbeltSlot == null && (collider != null && collider.gameObject.CompareTag("FVRFireArmMagazineReloadTrigger")))
 			{
-				FVRFireArmMagazineReloadTrigger fvrfireArmMagazineReloadTrigger = collider.gameObject.GetComponent<FVRFireArmMagazineReloadTrigger>();
-				if (fvrfireArmMagazineReloadTrigger != null && fvrfireArmMagazineReloadTrigger.Magazine != null && fvrfireArmMagazineReloadTrigger.Magazine.IsIntegrated && fvrfireArmMagazineReloadTrigger.Magazine.FireArm != null && fvrfireArmMagazineReloadTrigger.Magazine.FireArm.ClipEjectDelay <= 0f)
+				FVRFireArmMagazineReloadTrigger reloadTrigger = collider.gameObject.GetComponent<FVRFireArmMagazineReloadTrigger>();
+				if (reloadTrigger != null && reloadTrigger.Magazine != null && reloadTrigger.Magazine.IsIntegrated && reloadTrigger.Magazine.FireArm != null && reloadTrigger.Magazine.FireArm.ClipEjectDelay <= 0f)
 				{
 					
 					// Tube-fed shotguns are checked first. A firearm that is neither tube-fed nor
 					// lever-action is ignored.
-					if (!this._loadingRounds && fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<TubeFedShotgun>() != null)
+					if (!this._loadingRounds && reloadTrigger.Magazine.FireArm.gameObject.GetComponent<TubeFedShotgun>() != null)
 					{
-						CurrentShotgun = fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<TubeFedShotgun>();
+						CurrentShotgun = reloadTrigger.Magazine.FireArm.gameObject.GetComponent<TubeFedShotgun>();
 						if (CurrentShotgun.RoundType == this.Clip.RoundType)
 						{
 							base.StartCoroutine(this._loadRoutine = this.LoadRoundsOneByOne());
 						}
 					}
-					else if (!this._loadingRounds && fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>() != null)
+					else if (!this._loadingRounds && reloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>() != null)
 					{
-						CurrentShotgun = fvrfireArmMagazineReloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>();
+						CurrentShotgun = reloadTrigger.Magazine.FireArm.gameObject.GetComponent<LeverActionFirearm>();
 						if (CurrentShotgun.RoundType == this.Clip.RoundType)
 						{
 							base.StartCoroutine(this._loadRoutine = this.LoadRoundsOneByOne());
