@@ -186,8 +186,7 @@ namespace Dravirix
                     float slapAlignment = Vector3.Dot(SlapPoint.forward, OtherHand.Input.VelLinearWorld.normalized);
                     if (slapPointDistance < SlapDistance && slapAlignment > 0.3f)
                     {
-                        float magnitude = OtherHand.Input.VelLinearWorld.magnitude;
-                        if (magnitude > 1f)
+                        if (OtherHand.Input.VelLinearWorld.magnitude > 1f)
                         {
                             Latch();
                         }

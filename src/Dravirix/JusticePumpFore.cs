@@ -143,10 +143,8 @@ namespace Dravirix
                 Vector3 worldPos = hand.Input.Pos - base.transform.forward * this.m_handZOffset * Weapon.transform.localScale.x;
                 heldPointWorld = base.GetClosestValidPoint(this.Point_Forward.position, this.Point_Rearward.position, worldPos);
                 m_slideZ_heldTarget = Weapon.transform.InverseTransformPoint(heldPointWorld).z;
-                float t = m_slideZ_heldTarget;
 
-
-                curLocalZ = Mathf.MoveTowards(this.m_slideZ_current, t, 5f * Time.deltaTime);
+                curLocalZ = Mathf.MoveTowards(this.m_slideZ_current, m_slideZ_heldTarget, 5f * Time.deltaTime);
             }
 
             curLocalZ = Mathf.Clamp(curLocalZ, slideMinMax.x, slideMinMax.y);
