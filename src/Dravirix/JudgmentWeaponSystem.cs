@@ -50,13 +50,13 @@ namespace Dravirix
 
         private bool _hasPlayedReloadEmpty = false;
         private FVRViveHand hand;
-        private int CurMode = 0;
+        private int CurMode = ModeBase;
         private JudgmentWeaponSystem _theOtherWeapon;
         public bool _isInTransformProcess = false;
         private int ShotsSoFar = 0;
 
         public int CurrentMode { get { return CurMode; } }
-        public bool IsPreparedForMerge { get { return CurMode == 0 && _isInTransformProcess; } }
+        public bool IsPreparedForMerge { get { return CurMode == ModeBase && _isInTransformProcess; } }
 
         /// <summary>停靠锚点：JudgmentTriggerMain 优先，没有则 fallback 到自身位置。</summary>
         private Transform _cachedDockPoint;
