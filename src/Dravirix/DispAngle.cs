@@ -14,10 +14,10 @@ namespace Dravirix
             {
             if (Base != null)
             {
-                float lidYAngle = Base.eulerAngles.z > 180f ? -Base.eulerAngles.z + 360 : Base.eulerAngles.z;
+                float lidZAngle = Base.eulerAngles.z > 180f ? -Base.eulerAngles.z + 360 : Base.eulerAngles.z;
                 float lidXAngle = Base.eulerAngles.x > 180f ? -Base.eulerAngles.x + 360 : Base.eulerAngles.x;
 
-                    var text = UseXZAngle && lidXAngle >= lidYAngle ? lidXAngle.ToString("f0") : lidYAngle.ToString("f0");
+                    var text = UseXZAngle && lidXAngle >= lidZAngle ? lidXAngle.ToString("f0") : lidZAngle.ToString("f0");
 
                     DispText.text = text;
             }

@@ -257,10 +257,10 @@ namespace Dravirix
                 return;
             }
 
-            bool broken = BreakAction._isLatched;
+            bool latched = BreakAction._isLatched;
             bool roundReady = IsRoundReady();
 
-            if (!broken)
+            if (!latched)
             {
                 if (Weapon.m_isHammerCocked)
                     Weapon.m_isHammerCocked = false;
@@ -289,7 +289,7 @@ namespace Dravirix
             if (!triggerHeld)
                 _waitingForTriggerRelease = false;
 
-            bool canCharge = (!RequiresLatchedWeapon || broken) &&
+            bool canCharge = (!RequiresLatchedWeapon || latched) &&
                              (!RequiresChamberedRound || roundReady) &&
                              triggerHeld &&
                              !_waitingForTriggerRelease;
@@ -308,7 +308,7 @@ namespace Dravirix
                 if (_isCharging)
                     ReleaseCharge();
 
-                if ((RequiresLatchedWeapon && !broken) || (RequiresChamberedRound && !roundReady))
+                if ((RequiresLatchedWeapon && !latched) || (RequiresChamberedRound && !roundReady))
                 {
                     // weapon got unlatched or emptied out from under the charge
                     HardStop(false);
