@@ -43,8 +43,7 @@ namespace Dravirix
 		{
 			if (Weapon != null && Weapon.m_hand != null)
 			{
-				float triggerFloat = Weapon.m_triggerFloat;
-				if (triggerFloat >= Weapon.TriggerResetThreshold && Weapon.Chamber.IsFull)
+				if (Weapon.m_triggerFloat >= Weapon.TriggerResetThreshold && Weapon.Chamber.IsFull)
 				{
 					if (!TriggerPulled)
 					{
