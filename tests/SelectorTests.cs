@@ -61,7 +61,7 @@ public class SelectorTests : HostTest
         arx.Weapon = w;
         arx.SpinningBarrels = Go("Barrels", root);
         arx.SpinnySounds = root.AddComponent<AudioSource>();
-        arx.SpinnySounds.clip = AudioClip.Create("Spin", 22050, 1, 44100, false);
+        arx.SpinnySounds.clip = Clip(0.5f);
         arx.DirectionOfSpin = cullOnZLoc.dirType.Z;
         arx.SpinRate = 90f;
         arx.DecelerationRate = 30f;
